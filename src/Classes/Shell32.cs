@@ -123,7 +123,7 @@ namespace QuaviLor.Classes
             // pTo must end with a double null, the same way a multi-string does.
             string strTo = strDestination + "\0\0";
             // The strings are allocated with the ANSI encoder and are not freed here.
-            fileOpInfo.pFrom = Marshal.StringToHGlobalAnsi(strFrom);
+            fileOpInfo.pFrom = MultiStringToHGlobalAnsi(strFrom);
             fileOpInfo.pTo = Marshal.StringToHGlobalAnsi(strTo);
             fileOpInfo.lpszProgressTitle = "Copying Files...";
             fileOpInfo.fFlags = (ushort)FOF_NOCONFIRMMKDIR;
@@ -147,7 +147,7 @@ namespace QuaviLor.Classes
             fileOpInfo.wFunc = FO_MOVE;
             string strFrom = StringArrayToMultiString(strFiles);
             string strTo = strDestination + "\0\0";
-            fileOpInfo.pFrom = Marshal.StringToHGlobalAnsi(strFrom);
+            fileOpInfo.pFrom = MultiStringToHGlobalAnsi(strFrom);
             fileOpInfo.pTo = Marshal.StringToHGlobalAnsi(strTo);
             fileOpInfo.lpszProgressTitle = "Moving Files...";
             fileOpInfo.fFlags = (ushort)FOF_NOCONFIRMMKDIR;
@@ -174,7 +174,7 @@ namespace QuaviLor.Classes
             fileOpInfo.hwnd = hOwnerWnd;
             fileOpInfo.wFunc = FO_DELETE;
             string strFrom = StringArrayToMultiString(strFiles);
-            fileOpInfo.pFrom = Marshal.StringToHGlobalAnsi(strFrom);
+            fileOpInfo.pFrom = MultiStringToHGlobalAnsi(strFrom);
             fileOpInfo.pTo = Marshal.StringToHGlobalAnsi("");
             fileOpInfo.lpszProgressTitle = "Deleting Files...";
             fileOpInfo.fAnyOperationsAborted = 0;
@@ -240,6 +240,18 @@ namespace QuaviLor.Classes
             return multiString;
         }
         
+        /// <summary>
+        /// Copies a multi-string into unmanaged memory as ANSI bytes, its inner nulls included:
+        /// under Mono, Marshal.StringToHGlobalAnsi stops at the first null.
+        /// </summary>
+        private static IntPtr MultiStringToHGlobalAnsi(string multiString)
+        {
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(multiString);
+            IntPtr pMultiString = Marshal.AllocHGlobal(bytes.Length);
+            Marshal.Copy(bytes, 0, pMultiString, bytes.Length);
+            return pMultiString;
+        }
+
         /// <summary>
         /// Builds destination plus file name for each entry, null-separated with a final extra
         /// null. No separator is added, so strDestination must already end with a backslash.

@@ -105,8 +105,9 @@ namespace QuaviLor.Dashboard.Quicklaunch2
 
             fsWatcher = new FileSystemWatcher();
             fsWatcher.Path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Dashboard\ComponentPrefs\Quicklaunch\Programs";
-            // Only Changed and Deleted are hooked. A newly dropped shortcut shows up through the
-            // Changed events its write raises, not through Created.
+            // Created, Changed and Deleted are hooked, so a file that arrives without a later
+            // write (a linked shortcut, a moved file) shows up too.
+            fsWatcher.Created += new FileSystemEventHandler(OnDirChanged);
             fsWatcher.Changed += new FileSystemEventHandler(OnDirChanged);
             fsWatcher.Deleted += new FileSystemEventHandler(OnDirChanged);
             fsWatcher.EnableRaisingEvents = true;
