@@ -49,7 +49,7 @@ namespace QuaviLor.Tests
             if (sFiles.Length > 0)
                 Directory.CreateDirectory(strPrograms);
             foreach (string strFile in sFiles)
-                System.IO.File.WriteAllText(strPrograms + "/" + strFile, "");
+                File.WriteAllText(strPrograms + "/" + strFile, "");
 
             frmDashboard = new DashboardForm();
             frmDashboard.ClientSize = new Size(iWidth, 200);
@@ -113,7 +113,7 @@ namespace QuaviLor.Tests
         public void LeftButtonLaunchesTheShortcutsTargetAndRightButtonDoesNot()
         {
             string strMark = strTargets + "/launched";
-            System.IO.File.WriteAllText(strTargets + "/mark.sh", "#!/bin/sh\ntouch " + strMark + "\n");
+            File.WriteAllText(strTargets + "/mark.sh", "#!/bin/sh\ntouch " + strMark + "\n");
             Process.Start("chmod", "+x " + strTargets + "/mark.sh").WaitForExit();
             Directory.CreateDirectory(strPrograms);
             IWshShortcut_Class shortcut = (IWshShortcut_Class)new WshShellClass().CreateShortcut(strPrograms + "/mark.lnk");
@@ -123,10 +123,10 @@ namespace QuaviLor.Tests
 
             Raise(button, "MouseDown", new MouseEventArgs(MouseButtons.Right, 1, 8, 8, 0));
             Thread.Sleep(1000);
-            Assert.False(System.IO.File.Exists(strMark));
+            Assert.False(File.Exists(strMark));
 
             Raise(button, "MouseDown", new MouseEventArgs(MouseButtons.Left, 1, 8, 8, 0));
-            Assert.True(WaitFor(() => System.IO.File.Exists(strMark)));
+            Assert.True(WaitFor(() => File.Exists(strMark)));
         }
 
         [Fact]
@@ -136,7 +136,7 @@ namespace QuaviLor.Tests
 
             Buttons(quicklaunch)[0].ContextMenu.MenuItems[0].PerformClick();
 
-            Assert.False(System.IO.File.Exists(strPrograms + "/a.txt"));
+            Assert.False(File.Exists(strPrograms + "/a.txt"));
             Assert.True(WaitFor(() => Buttons(quicklaunch).Length == 1));
             Assert.EndsWith("b.txt", Buttons(quicklaunch)[0].Tag.ToString());
         }
@@ -144,8 +144,8 @@ namespace QuaviLor.Tests
         [Fact]
         public void DropMakesAShortcutPerFileAndTheirButtons()
         {
-            System.IO.File.WriteAllText(strTargets + "/one.txt", "1");
-            System.IO.File.WriteAllText(strTargets + "/two.txt", "2");
+            File.WriteAllText(strTargets + "/one.txt", "1");
+            File.WriteAllText(strTargets + "/two.txt", "2");
             QuicklaunchControl quicklaunch = Start(300);
             DataObject files = new DataObject("FileNameW", new[] { strTargets + "/one.txt", strTargets + "/two.txt" });
 
@@ -158,8 +158,8 @@ namespace QuaviLor.Tests
 
             Raise(quicklaunch, "DragDrop", new DragEventArgs(files, 0, 0, 0, DragDropEffects.Link, DragDropEffects.Link));
 
-            Assert.Equal("1", System.IO.File.ReadAllText(strPrograms + "/one.lnk"));
-            Assert.Equal("2", System.IO.File.ReadAllText(strPrograms + "/two.lnk"));
+            Assert.Equal("1", File.ReadAllText(strPrograms + "/one.lnk"));
+            Assert.Equal("2", File.ReadAllText(strPrograms + "/two.lnk"));
             Assert.True(WaitFor(() => Buttons(quicklaunch).Length == 2));
         }
 
