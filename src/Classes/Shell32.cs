@@ -122,7 +122,7 @@ namespace QuaviLor.Classes
             string strFrom = StringArrayToMultiString(strFiles);
             // pTo must end with a double null, the same way a multi-string does.
             string strTo = strDestination + "\0\0";
-            // The strings are allocated with the ANSI encoder and are not freed here.
+            // The strings are allocated with the ANSI encoder and freed after the call.
             fileOpInfo.pFrom = MultiStringToHGlobalAnsi(strFrom);
             fileOpInfo.pTo = Marshal.StringToHGlobalAnsi(strTo);
             fileOpInfo.lpszProgressTitle = "Copying Files...";
@@ -132,6 +132,8 @@ namespace QuaviLor.Classes
 
             // Call the actual copy operation
             int returnVal = SHFileOperation(ref fileOpInfo);
+            Marshal.FreeHGlobal(fileOpInfo.pFrom);
+            Marshal.FreeHGlobal(fileOpInfo.pTo);
 
             if (returnVal != 0 || fileOpInfo.fAnyOperationsAborted != 0)
                 return false;
@@ -156,6 +158,8 @@ namespace QuaviLor.Classes
 
             // Call the actual move operation
             int returnVal = SHFileOperation(ref fileOpInfo);
+            Marshal.FreeHGlobal(fileOpInfo.pFrom);
+            Marshal.FreeHGlobal(fileOpInfo.pTo);
 
             if (returnVal != 0 || fileOpInfo.fAnyOperationsAborted != 0)
                 return false;
@@ -183,6 +187,8 @@ namespace QuaviLor.Classes
 
             // Call the actual delete operation
             int returnVal = SHFileOperation(ref fileOpInfo);
+            Marshal.FreeHGlobal(fileOpInfo.pFrom);
+            Marshal.FreeHGlobal(fileOpInfo.pTo);
 
             if (returnVal != 0 || fileOpInfo.fAnyOperationsAborted != 0)
                 return false;
@@ -191,9 +197,9 @@ namespace QuaviLor.Classes
         }
         
         /// <summary>
-        /// SHGFI_USEFILEATTRIBUTES with FILE_ATTRIBUTE_NORMAL makes the shell pick the icon from
-        /// the name and attributes given here, without opening the file. A missing path still gets
-        /// an icon.
+        /// An existing file gets its own icon, so a program or a shortcut shows its own. For a
+        /// missing path, SHGFI_USEFILEATTRIBUTES with FILE_ATTRIBUTE_NORMAL makes the shell pick
+        /// the icon from the name and attributes given here, so it still gets an icon.
         /// </summary>
         public static Icon ExtractIcon(string strFileName, IconSize iSize)
         {
@@ -202,9 +208,11 @@ namespace QuaviLor.Classes
             uint fileInfoSize = (uint)Marshal.SizeOf(fileInfo);
             uint fFlags;
             if (iSize == IconSize.Large)
-                fFlags = SHGFI_ICON | SHGFI_USEFILEATTRIBUTES | SHGFI_LARGEICON;
+                fFlags = SHGFI_ICON | SHGFI_LARGEICON;
             else
-                fFlags = SHGFI_ICON | SHGFI_USEFILEATTRIBUTES | SHGFI_SMALLICON;
+                fFlags = SHGFI_ICON | SHGFI_SMALLICON;
+            if (!File.Exists(strFileName))
+                fFlags |= SHGFI_USEFILEATTRIBUTES;
             SHGetFileInfo(strFileName, FILE_ATTRIBUTE_NORMAL, ref fileInfo, fileInfoSize, fFlags);
 
             try

@@ -18,21 +18,29 @@ namespace IWshRuntimeLibrary
     public class WshShellClass : WshShell
     {
         /// <summary>
-        /// Returns an IWshShortcut_Class for the path; nothing is written until Save.
+        /// Returns a shortcut object for the path; nothing is written until Save. As with a COM
+        /// object, callers reach it through the IWshShortcut interface, not through its class.
         /// </summary>
         public object CreateShortcut(string PathLink)
         {
-            return new IWshShortcut_Class(PathLink);
+            return new WshShortcut(PathLink);
         }
     }
 
-    public class IWshShortcut_Class
+    public interface IWshShortcut
+    {
+        string TargetPath { get; set; }
+
+        void Save();
+    }
+
+    internal class WshShortcut : IWshShortcut
     {
         private string strFullName;
 
         public string TargetPath { get; set; }
 
-        public IWshShortcut_Class(string FullName)
+        public WshShortcut(string FullName)
         {
             strFullName = FullName;
         }

@@ -1,18 +1,20 @@
 /*
  * Stand-in for Windows' shell32.dll, built into libshell32.so, which Mono loads for
  * DllImport("shell32.dll"). It holds only what src/Classes/Shell32.cs calls:
- * SHGetFileInfo gives a placeholder icon (the shell's icon set is not on this machine), and
+ * SHGetFileInfo gives placeholder icons (the shell's icon set is not on this machine), and
  * SHFileOperation copies, moves and deletes (to the user's trash) through cp and mv.
  */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 #include <sys/wait.h>
 #include <unistd.h>
 
 #define SHGFI_ICON 0x100
 #define SHGFI_SMALLICON 0x1
+#define SHGFI_USEFILEATTRIBUTES 0x10
 #define FO_MOVE 0x0001
 #define FO_COPY 0x0002
 #define FO_DELETE 0x0003
@@ -54,18 +56,38 @@ typedef struct
 } SHFILEOPSTRUCT;
 
 /*
- * The file is never opened, so every path, present or not, gets the same icon: a white page
- * with a black outline, 16x16 with SHGFI_SMALLICON and 32x32 without.
+ * Icons are 16x16 with SHGFI_SMALLICON and 32x32 without. With SHGFI_USEFILEATTRIBUTES the file
+ * is never opened and every name gets the type icon: a white page with a black outline. Without
+ * it the file must exist (a link is followed, and backslashes in the path are read as slashes):
+ * a program, an executable file, gets its own icon, a window with a blue title bar; any other
+ * file gets the page.
  */
 intptr_t SHGetFileInfo(const char *pszPath, uint32_t dwFileAttributes, SHFILEINFO *psfi, uint32_t cbFileInfo, uint32_t uFlags)
 {
     int iSize = (uFlags & SHGFI_SMALLICON) ? 16 : 32;
-    int iLeft = iSize / 8;
-    int iRight = iSize - 1 - iSize / 8;
+    int bProgram = 0;
     void *pBitmap = NULL;
 
     if (!(uFlags & SHGFI_ICON))
         return 1;
+
+    if (!(uFlags & SHGFI_USEFILEATTRIBUTES))
+    {
+        char szPath[4096];
+        struct stat st;
+        snprintf(szPath, sizeof(szPath), "%s", pszPath);
+        for (char *pch = szPath; *pch != '\0'; pch++)
+        {
+            if (*pch == '\\')
+                *pch = '/';
+        }
+        if (stat(szPath, &st) != 0)
+            return 0;
+        bProgram = S_ISREG(st.st_mode) && (st.st_mode & S_IXUSR);
+    }
+
+    int iLeft = bProgram ? 0 : iSize / 8;
+    int iRight = iSize - 1 - iLeft;
 
     if (GdipCreateBitmapFromScan0(iSize, iSize, 0, PIXELFORMAT_32BPP_ARGB, NULL, &pBitmap) == GDIPLUS_NOT_INITIALIZED)
     {
@@ -83,7 +105,8 @@ intptr_t SHGetFileInfo(const char *pszPath, uint32_t dwFileAttributes, SHFILEINF
         for (int iX = iLeft; iX <= iRight; iX++)
         {
             int bEdge = iX == iLeft || iX == iRight || iY == 0 || iY == iSize - 1;
-            GdipBitmapSetPixel(pBitmap, iX, iY, bEdge ? 0xFF000000 : 0xFFFFFFFF);
+            int bTitle = bProgram && iY < iSize / 4;
+            GdipBitmapSetPixel(pBitmap, iX, iY, bEdge ? 0xFF000000 : bTitle ? 0xFF2050C0 : 0xFFFFFFFF);
         }
     }
 

@@ -116,7 +116,7 @@ namespace QuaviLor.Tests
             File.WriteAllText(strTargets + "/mark.sh", "#!/bin/sh\ntouch " + strMark + "\n");
             Process.Start("chmod", "+x " + strTargets + "/mark.sh").WaitForExit();
             Directory.CreateDirectory(strPrograms);
-            IWshShortcut_Class shortcut = (IWshShortcut_Class)new WshShellClass().CreateShortcut(strPrograms + "/mark.lnk");
+            IWshShortcut shortcut = (IWshShortcut)new WshShellClass().CreateShortcut(strPrograms + "/mark.lnk");
             shortcut.TargetPath = strTargets + "/mark.sh";
             shortcut.Save();
             ComponentButton button = Buttons(Start(300)).Single();
@@ -147,7 +147,7 @@ namespace QuaviLor.Tests
             File.WriteAllText(strTargets + "/one.txt", "1");
             File.WriteAllText(strTargets + "/two.txt", "2");
             QuicklaunchControl quicklaunch = Start(300);
-            DataObject files = new DataObject("FileNameW", new[] { strTargets + "/one.txt", strTargets + "/two.txt" });
+            DataObject files = new DataObject(DataFormats.FileDrop, new[] { strTargets + "/one.txt", strTargets + "/two.txt" });
 
             DragEventArgs enterText = new DragEventArgs(new DataObject(DataFormats.Text, "x"), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
             Raise(quicklaunch, "DragEnter", enterText);

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using QuaviLor.Classes;
 using Xunit;
@@ -26,11 +27,16 @@ namespace QuaviLor.Tests
         }
 
         [Fact]
-        public void ExtractIconGivesSmallAndLargeIconsAlsoForAMissingPath()
+        public void ExtractIconGivesSmallAndLargeIconsAProgramItsOwnAndAMissingPathOne()
         {
             Assert.Equal(16, Shell32.ExtractIcon(strFileA, IconSize.Small).Width);
             Assert.Equal(32, Shell32.ExtractIcon(strFileA, IconSize.Large).Height);
             Assert.Equal(16, Shell32.ExtractIcon(strFolder + "/missing.exe", IconSize.Small).Width);
+
+            Bitmap program = Shell32.ExtractIcon("/bin/sh", IconSize.Small).ToBitmap();
+            Bitmap missing = Shell32.ExtractIcon(strFolder + "/sh", IconSize.Small).ToBitmap();
+
+            Assert.NotEqual(missing.GetPixel(8, 2), program.GetPixel(8, 2));
         }
 
         [Fact]

@@ -78,6 +78,9 @@ namespace QuaviLor.Dashboard.Quicklaunch2
                     }
                 }
 
+                if (fsWatcher != null)
+                    fsWatcher.Dispose();
+
                 if (components != null)
                     components.Dispose();
             }
@@ -256,9 +259,9 @@ namespace QuaviLor.Dashboard.Quicklaunch2
 
         private void QuicklaunchControl_DragEnter(object sender, DragEventArgs e)
         {
-            // The "FileNameW" format carries dropped file paths. Link is the only effect offered,
+            // The FileDrop format carries the dropped file paths. Link is the only effect offered,
             // so the drop never moves or copies the file.
-            if (e.Data.GetDataPresent("FileNameW"))
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
                 e.Effect = DragDropEffects.Link;
         }
 
@@ -269,10 +272,10 @@ namespace QuaviLor.Dashboard.Quicklaunch2
         /// </summary>
         private void QuicklaunchControl_DragDrop(object sender, DragEventArgs e)
         {
-            if (!e.Data.GetDataPresent("FileNameW"))
+            if (!e.Data.GetDataPresent(DataFormats.FileDrop))
                 return;
 
-            string[] files = (string[])e.Data.GetData("FileNameW");
+            string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
             string strDestination = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Dashboard\ComponentPrefs\Quicklaunch\Programs";
 
             WshShell shell = new WshShellClass();
@@ -284,7 +287,7 @@ namespace QuaviLor.Dashboard.Quicklaunch2
                 // A failure on one file shows the exception and moves on to the next file.
                 try
                 {
-                    var shortcut = (IWshShortcut_Class)shell.CreateShortcut(strDestination + @"\" + strFile);
+                    var shortcut = (IWshShortcut)shell.CreateShortcut(strDestination + @"\" + strFile);
                     shortcut.TargetPath = file;
                     shortcut.Save();
                 }
