@@ -252,9 +252,8 @@ namespace QuaviLor.Dashboard.Quicklaunch2
         {
             if (bLooping) return;
             bLooping = true;
-            InitializeButtonsDelegate id = new InitializeButtonsDelegate(InitializeButtons);
             // Needs the control's handle to exist; Invoke throws if it does not.
-            this.Invoke(id, new object[] { this.fsWatcher.Path });
+            this.Invoke(new InitializeButtonsDelegate(InitializeButtons), new object[] { this.fsWatcher.Path });
         }
 
         private void QuicklaunchControl_DragEnter(object sender, DragEventArgs e)
