@@ -10,7 +10,7 @@ namespace QuaviLor.Dashboard.Quicklaunch2
     public class STMenuItem : MenuItem
     {
         private string strTag = "";
-        public string Tag
+        public new string Tag
         {
             get { return strTag; }
             set { strTag = value; }
@@ -24,7 +24,7 @@ namespace QuaviLor.Dashboard.Quicklaunch2
             myHandler = handler;
             // The handler is wired at construction, so a click reaches it with this item as sender
             // and the Tag is already set.
-            this.Click += new EventHandler(handler);
+            this.Click += handler;
             this.Text = Text;
         }
     }
