@@ -17,8 +17,8 @@ using Xunit;
 namespace QuaviLor.Tests
 {
     /// <summary>
-    /// The Quicklaunch jobs, through the dashboard window as the start builds it. HOME is the test
-    /// folder that test.runsettings sets.
+    /// The Quicklaunch component, through the dashboard window as the start builds it. HOME is the
+    /// test folder that test.runsettings sets.
     /// </summary>
     public class QuicklaunchControlTests : IDisposable
     {
